@@ -50,6 +50,7 @@ namespace Obrotro.UPM.Wmi
                     }
                     else
                     {
+                        success = false;
                         exceptions.Add(ex);
                     }
                 }

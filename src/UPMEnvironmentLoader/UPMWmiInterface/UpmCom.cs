@@ -7,7 +7,6 @@ namespace UpmCom
     using System.Security;
 
     [Guid("A7BDB142-430F-4D6B-B284-A7D565E35489")]
-    [TypeIdentifier("CE686369-C50D-47D8-A53B-ADB2B7A9D2D8", "UpmCom.UPM_TASK_STATE")]
     public enum UPM_TASK_STATE
     {
         UPM_TASK_STATE_PENDING = 0,
@@ -16,10 +15,18 @@ namespace UpmCom
         UPM_TASK_STATE_COMPLETED = 3
     }
 
-    [ComImport, TypeIdentifier, Guid("AD6E9EFE-8DCF-4C37-A6F8-A140C36F62B3"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+    [ComImport, Guid("AD6E9EFE-8DCF-4C37-A6F8-A140C36F62B3"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IUpmComIdl
     {
         [MethodImpl(MethodImplOptions.InternalCall)]
         void QueryTaskStatus([In] uint taskId, out UPM_TASK_STATE state, out uint status);
+    }
+
+    /// <summary>
+    /// Coclass interface of the UPM COM class, as tlbimp writes one.
+    /// </summary>
+    [ComImport, Guid("AD6E9EFE-8DCF-4C37-A6F8-A140C36F62B3")]
+    public interface UpmIdl : IUpmComIdl
+    {
     }
 }
