@@ -73,19 +73,19 @@ namespace Obrotro.UPM.Wmi.Tests
         [Fact]
         public void FixComServerException_RecoversOnlyFromNullReferenceAndRpcFailures()
         {
-            Exception[] recoverable = { new NullReferenceException(), new COMException("unavailable", unchecked((int)0x800706BA)), new COMException("failed", unchecked((int)0x800706BF)) };
-            foreach (Exception ex in recoverable)
+            // Each exception with the ReInitialise attempts it must start: 5 for a recovery, none otherwise.
+            (Exception, int)[] cases =
+            {
+                (new NullReferenceException(), 5),
+                (new COMException("unavailable", unchecked((int)0x800706BA)), 5),
+                (new COMException("failed", unchecked((int)0x800706BF)), 5),
+                (new COMException("access denied", unchecked((int)0x80070005)), 0),
+                (new InvalidOperationException(), 0),
+            };
+            foreach ((Exception ex, int attempts) in cases)
             {
                 bool mustRetry = true;
-                Assert.Equal(5, ReInitialiseAttempts(Traced(() => mustRetry = Com.FixComServerException(ex))));
-                Assert.False(mustRetry);
-            }
-
-            Exception[] other = { new COMException("access denied", unchecked((int)0x80070005)), new InvalidOperationException() };
-            foreach (Exception ex in other)
-            {
-                bool mustRetry = true;
-                Assert.Equal(0, ReInitialiseAttempts(Traced(() => mustRetry = Com.FixComServerException(ex))));
+                Assert.Equal(attempts, ReInitialiseAttempts(Traced(() => mustRetry = Com.FixComServerException(ex))));
                 Assert.False(mustRetry);
             }
         }
