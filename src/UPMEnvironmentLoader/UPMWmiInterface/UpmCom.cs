@@ -1,10 +1,7 @@
 namespace UpmCom
 {
-    using System;
-    using System.Diagnostics.Contracts;
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
-    using System.Security;
 
     [Guid("A7BDB142-430F-4D6B-B284-A7D565E35489")]
     public enum UPM_TASK_STATE
